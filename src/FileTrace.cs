@@ -267,14 +267,14 @@ namespace pelvovo.Common
             var time = DateTime.MinValue;
             // Falls back to overwriting prefix0.txt when every file is full and each is newer than
             // the one before.
-            var path = baseDirectory + "\\" + filePrefix + "0.txt";
+            var path = baseDirectory + Path.DirectorySeparatorChar + filePrefix + "0.txt";
             var mode = FileMode.Create;
 
             for (var i = 0; i < MaxFileCount; i++)
             {
                 try
                 {
-                    var other = baseDirectory + "\\" + filePrefix + i + ".txt";
+                    var other = baseDirectory + Path.DirectorySeparatorChar + filePrefix + i + ".txt";
 
                     if (File.Exists(other))
                     {
