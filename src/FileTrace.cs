@@ -86,9 +86,8 @@ namespace pelvovo.Common
 
         public void Trace(string text)
         {
-            // DateTime.Now is read twice, so the millisecond part can come from a slightly later
-            // moment than the rest of the stamp.
-            var message = DateTime.Now + "." + (DateTime.Now.Millisecond.ToString("d3")) + ": " + text;
+            var now = DateTime.Now;
+            var message = now + "." + (now.Millisecond.ToString("d3")) + ": " + text;
 
             Console.WriteLine(message);
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 using pelvovo.Common;
 
@@ -14,6 +15,9 @@ namespace pelvovo.Common.Tests
     /// </summary>
     public class FileTraceTests : IDisposable
     {
+        const int MaxFileSize = 1024 * 1024;
+        const int MaxFileCount = 5;
+
         readonly TextWriter output = Console.Out;
         readonly TextWriter error = Console.Error;
         readonly string relativePath = "/pelvovo-tests-" + Guid.NewGuid().ToString("N");
@@ -21,6 +25,15 @@ namespace pelvovo.Common.Tests
         string Folder => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + relativePath;
 
         string TraceFile(int i) => Path.Combine(Folder, "trace" + i + ".txt");
+
+        void WaitFor(string text)
+        {
+            for (var tries = 0; !File.ReadAllText(TraceFile(0)).Contains(text); tries++)
+            {
+                Assert.True(tries < 1000, "the writer never wrote " + text);
+                Thread.Sleep(10);
+            }
+        }
 
         public void Dispose()
         {
@@ -67,6 +80,84 @@ namespace pelvovo.Common.Tests
 
             Assert.Equal("", console.ToString());
             Assert.Equal(before, Directory.GetFileSystemEntries(parent));
+        }
+
+        [Fact]
+        public void RotatesToTheNextFileOnceTheSizeIsReached()
+        {
+            Console.SetOut(TextWriter.Null);
+            var half = new string('x', MaxFileSize / 2);
+
+            var trace = new FileTrace(relativePath);
+            trace.Trace(half);
+            trace.Trace(half);
+            trace.Trace("after rotation");
+            trace.Close();
+
+            var first = File.ReadAllLines(TraceFile(0));
+            Assert.Equal(2, Array.FindAll(first, line => line.EndsWith(half)).Length);
+            Assert.DoesNotContain(first, line => line.EndsWith("after rotation"));
+            Assert.EndsWith(": after rotation", File.ReadAllLines(TraceFile(1))[0]);
+        }
+
+        /// <summary>
+        /// hoursAgo lays out the files before the trace opens: -1 missing, 0 below the limit, n a
+        /// full file last written n hours ago.
+        /// </summary>
+        [Theory]
+        [InlineData(new[] { 2, 0 }, 1)]             // below the limit: appended to
+        [InlineData(new[] { 3, 2, -1, 0 }, 2)]      // the first missing name
+        [InlineData(new[] { 1, 3, 0 }, 1)]          // written before an earlier-numbered full file
+        [InlineData(new[] { 5, 4, 3, 2, 1 }, 0)]    // every file full and newer than the one before
+        public void OpensTheFileTheRulesChoose(int[] hoursAgo, int expected)
+        {
+            Directory.CreateDirectory(Folder);
+            for (var i = 0; i < hoursAgo.Length; i++)
+            {
+                if (hoursAgo[i] < 0) continue;
+
+                File.WriteAllText(TraceFile(i), "earlier" + Environment.NewLine);
+                if (hoursAgo[i] > 0)
+                {
+                    using (var file = File.OpenWrite(TraceFile(i))) file.SetLength(MaxFileSize);
+                    File.SetLastWriteTime(TraceFile(i), DateTime.Now.AddHours(-hoursAgo[i]));
+                }
+            }
+
+            new FileTrace(relativePath).Close();
+
+            for (var i = 0; i < MaxFileCount; i++)
+            {
+                var text = File.Exists(TraceFile(i)) ? File.ReadAllText(TraceFile(i)) : "";
+
+                Assert.Equal(i == expected, text.Contains("START OF TRACE"));
+            }
+            var appended = hoursAgo[expected] == 0;
+            Assert.StartsWith((appended ? "earlier" + Environment.NewLine : "") + "START OF TRACE", File.ReadAllText(TraceFile(expected)));
+        }
+
+        [Fact]
+        public void DropsMessagesPastTheQueueLimitAndMarksTheLossOnce()
+        {
+            // Each message is also written to the console; without it the caller surely outruns
+            // the writer, which sleeps once it has caught up.
+            Console.SetOut(TextWriter.Null);
+
+            var trace = new FileTrace(relativePath);
+            trace.Trace("caught up");
+            WaitFor(": caught up");
+            for (var i = 0; i < 1500; i++) trace.Trace("flood " + i);
+            WaitFor("TRACE LOST");
+            trace.Trace("after the loss");
+            trace.Close();
+
+            var lines = File.ReadAllLines(TraceFile(0));
+            var lost = Array.IndexOf(lines, "TRACE LOST");
+            Assert.EndsWith(": caught up", lines[lost - 1001]);
+            Assert.EndsWith(": flood 0", lines[lost - 1000]);
+            Assert.EndsWith(": flood 999", lines[lost - 1]);
+            Assert.EndsWith(": after the loss", lines[lost + 1]);
+            Assert.Equal("END OF TRACE", lines[lost + 2]);
         }
     }
 }
