@@ -139,8 +139,8 @@ namespace pelvovo.Common.Tests
         [Fact]
         public void DropsMessagesPastTheQueueLimitAndMarksTheLossOnce()
         {
-            // Each message is also written to the console; without it the caller surely outruns
-            // the writer, which sleeps once it has caught up.
+            // Each message is also written to the console; with that discarded, the caller surely
+            // outruns the writer, which sleeps once it has caught up.
             Console.SetOut(TextWriter.Null);
 
             var trace = new FileTrace(relativePath);
