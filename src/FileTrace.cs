@@ -28,7 +28,8 @@ namespace pelvovo.Common
         const int MaxMessageCount = 1000;
 
         string baseDirectory;
-        StreamWriter stream;
+        TextWriter stream;
+        TextWriter error;
         int size;
         Queue<string> queue;
         bool closing;
@@ -46,6 +47,7 @@ namespace pelvovo.Common
             size = 0;
 
             this.filePrefix = filePrefix;
+            error = Console.Error;
             // The file is opened before the writer thread starts, so the header is always written
             // before any message.
             OpenFile();
@@ -229,6 +231,10 @@ namespace pelvovo.Common
         {
             if (stream != null)
             {
+                // Standard error goes back to where it pointed before, so it never refers to a
+                // closed file.
+                Console.SetError(error);
+
                 try
                 {
                     stream.Close();
@@ -325,10 +331,11 @@ namespace pelvovo.Common
                 // Starts the size count from the existing length when appending, for example
                 // 300000 bytes, so rotation still happens near the limit.
                 size = (int)fileStream.Length;
-                stream = new StreamWriter(fileStream);
+                // Synchronized, so the writer thread and standard error share one lock.
+                stream = TextWriter.Synchronized(new StreamWriter(fileStream));
 
                 // Standard error is redirected into the current trace file and follows every
-                // rotation.
+                // rotation until Close.
                 Console.SetError(stream);
             }
             catch (Exception e)

@@ -64,6 +64,21 @@ namespace pelvovo.Common.Tests
         }
 
         [Fact]
+        public void StandardErrorGoesToTheTraceFileUntilClose()
+        {
+            var console = new StringWriter();
+            Console.SetError(console);
+
+            var trace = new FileTrace(relativePath);
+            Console.Error.WriteLine("standard error");
+            trace.Close();
+            Console.Error.WriteLine("after close");
+
+            Assert.Contains("standard error", File.ReadAllLines(TraceFile(0)));
+            Assert.Equal("after close" + Environment.NewLine, console.ToString());
+        }
+
+        [Fact]
         public void NullTraceWritesNothing()
         {
             var parent = Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "/");
