@@ -76,9 +76,7 @@ namespace pelvovo.Common
 
         public void Trace(string format, params object[] args)
         {
-            var text = string.Format(format, args);
-
-            Trace(text);
+            Trace(string.Format(format, args));
         }
 
         public void Trace(string format, object arg0)
@@ -89,7 +87,7 @@ namespace pelvovo.Common
         public void Trace(string text)
         {
             var now = DateTime.Now;
-            var message = now + "." + (now.Millisecond.ToString("d3")) + ": " + text;
+            var message = now + "." + now.Millisecond.ToString("d3") + ": " + text;
 
             Console.WriteLine(message);
 
@@ -328,8 +326,8 @@ namespace pelvovo.Common
             {
                 var fileStream = new FileStream(path, mode);
 
-                // Starts the size count from the existing length when appending, for example
-                // 300000 bytes, so rotation still happens near the limit.
+                // Starts the size count from the existing length when appending, so rotation still
+                // happens near the limit.
                 size = (int)fileStream.Length;
                 // Synchronized, so the writer thread and standard error share one lock.
                 stream = TextWriter.Synchronized(new StreamWriter(fileStream));
