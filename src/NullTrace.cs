@@ -5,7 +5,7 @@ namespace pelvovo.Common
     /// </summary>
     public class NullTrace : ITrace
     {
-             public void Close() { }
+        public void Close() { }
 
         public void Trace(string format, params object[] args) { }
 
